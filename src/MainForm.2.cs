@@ -6,8 +6,6 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using TALDARIO.PostalInventory.Native.Engine;
-using TALDARIO.PostalInventory.Native.Repository;
 
 namespace TALDARIO.PostalInventory.Native
 {

@@ -221,7 +221,8 @@ namespace TALDARIO.PostalInventory.Native
             // The export lambda reads gridStock when clicked, by which time the grid has been
             // created below.
             Button btnExport = CreateSecondaryButton("📥 Export CSV", () => ExportGridToCSV(gridStock, "Stock_Ledger.csv"));
-            Panel header = CreateViewHeader("📑 Stock Movement Ledger", "Current in-store balance and inventory health for all store articles.", btnExport);
+            Button btnPrint = CreateSecondaryButton("🖨️ Print Stock Register", () => PrintStockRegister());
+            Panel header = CreateViewHeader("📑 Stock Movement Ledger", "Current in-store balance and inventory health for all store articles.", btnExport, btnPrint);
 
             gridStock = CreateStyledGrid();
             gridStock.Columns.Add("Name", "Item Description");
@@ -420,6 +421,7 @@ namespace TALDARIO.PostalInventory.Native
                         // applied. The counts in the stats cards are fixed when the view renders
                         // and are not refreshed here.
                         Repository.DB.AttachedOffices.Remove(selOff);
+                        Repository.DB.Offices.Remove(selOff.Name);
                         Repository.SyncOfficeNamesList();
                         Repository.SaveDatabase();
                         populate(txtSearch.Text);
