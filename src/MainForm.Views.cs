@@ -91,7 +91,6 @@ namespace TALDARIO.PostalInventory.Native
         private void PrintOfficesDirectory()
         {
             PrintDocument pd = new PrintDocument();
-            pd.DefaultPageSettings.Landscape = true;
             int next = 0;
             pd.BeginPrint += (s, ev) => next = 0;
             pd.PrintPage += (object s, PrintPageEventArgs ev) => {
@@ -100,18 +99,17 @@ namespace TALDARIO.PostalInventory.Native
                 int y = ev.MarginBounds.Top;
                 int width = ev.MarginBounds.Width;
                 Font headFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
-                Font cellFont = new Font("Segoe UI", 8f);
-                int[] cols = { 0, 220, 275, 330, 550, 650, 840 };
-
-                // Each cell is clipped to its column, the last one to the right margin.
+                Font cellFont = new Font("Segoe UI", 7.5f);
+                // Column starts as shares of the printable width. Each cell wraps within its
+                // column on up to two lines.
+                float[] cols = { 0f, .24f, .31f, .39f, .60f, .73f, .92f, 1f };
                 Action<string[], Font> drawRow = (cells, font) =>
                 {
                     for (int i = 0; i < cells.Length; i++)
                     {
-                        int right = i + 1 < cols.Length ? cols[i + 1] : width;
-                        g.DrawString(cells[i] ?? "", font, Brushes.Black, new RectangleF(x + cols[i], y, right - cols[i] - 6, 18));
+                        g.DrawString(cells[i] ?? "", font, Brushes.Black, new RectangleF(x + cols[i] * width, y, (cols[i + 1] - cols[i]) * width - 4, 28));
                     }
-                    y += 18;
+                    y += 28;
                 };
 
                 g.DrawString("BRANCH OFFICES & ATTACHED UNITS DIRECTORY", new Font("Segoe UI", 12, FontStyle.Bold), Brushes.Black, x, y);
@@ -122,7 +120,7 @@ namespace TALDARIO.PostalInventory.Native
                 y += 10;
                 drawRow(new[] { "Office Name", "Type", "PIN", "In-Charge", "Mobile", "Email", "Status" }, headFont);
 
-                while (next < Repository.DB.AttachedOffices.Count && y + 18 <= ev.MarginBounds.Bottom)
+                while (next < Repository.DB.AttachedOffices.Count && y + 28 <= ev.MarginBounds.Bottom)
                 {
                     AttachedOffice off = Repository.DB.AttachedOffices[next++];
                     string inCharge = off.OfficerInCharge + (string.IsNullOrEmpty(off.Designation) ? "" : " (" + off.Designation + ")");

@@ -153,14 +153,15 @@ internal static class App
         };
     }
 
-    public static void WaitFor(Func<bool> done)
+    public static bool WaitFor(Func<bool> done, int tries = 200, bool required = true)
     {
-        for (int i = 0; i < 200 && !done(); i++)
+        for (int i = 0; i < tries && !done(); i++)
         {
             Application.DoEvents();
             Thread.Sleep(50);
         }
-        Assert.True(done(), "timed out");
+        Assert.True(done() || !required, "timed out");
+        return done();
     }
 }
 

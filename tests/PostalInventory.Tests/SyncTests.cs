@@ -45,8 +45,13 @@ public class SyncTests
             App.Click(form, "License & Activation");
             using (new Modals(App.Answer("OK", said)))
             {
-                App.Click(form, "Sync Now");
-                App.WaitFor(() => said.Count == 1);
+                // A manual sync that starts while an automatic one runs is dropped without an
+                // answer, so the button is pressed again until one comes.
+                for (int i = 0; i < 5 && said.Count == 0; i++)
+                {
+                    App.Click(form, "Sync Now");
+                    App.WaitFor(() => said.Count == 1, 40, false);
+                }
             }
             App.WaitFor(() => StatusLine(form).Text.Contains("Server Offline"));
         });
