@@ -102,6 +102,13 @@ namespace TALDARIO.PostalInventory.Native
             }
         }
 
+        // The sync answers on a pool thread; its report is shown on the UI thread while the
+        // window is still open.
+        private void RunOnUiThread(Action action)
+        {
+            if (IsHandleCreated && !IsDisposed) BeginInvoke(action);
+        }
+
         private Panel CreateViewHeader(string title, string subtitle, params Button[] buttons)
         {
             Panel header = new Panel { Dock = DockStyle.Top, Height = 112 };

@@ -81,13 +81,6 @@ namespace TALDARIO.PostalInventory.Native
             SetupView(header, card);
         }
 
-        // The sync answers on a pool thread; its report is shown on the UI thread while the
-        // window is still open.
-        private void RunOnUiThread(Action action)
-        {
-            if (IsHandleCreated && !IsDisposed) BeginInvoke(action);
-        }
-
         private void PrintOfficesDirectory()
         {
             PrintDocument pd = new PrintDocument();
