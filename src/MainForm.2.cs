@@ -88,20 +88,22 @@ namespace TALDARIO.PostalInventory.Native
                 g.DrawString("Allotted Serial Numbers", gridBold, Brushes.Black, x + 440, rowY + 4);
                 rowY += 24;
 
-                g.DrawRectangle(Pens.Black, x, rowY, tWidth, 32);
+                // An empty serial list prints "Consumable Stock" in this cell instead of leaving
+                // it blank.
+                string serials = sup.SerialNumbers.Count > 0 ? string.Join(", ", sup.SerialNumbers.ToArray()) : "Consumable Stock";
+                // The data row is 32 units high, or as high as the wrapped serial list needs.
+                int rowH = Math.Max(32, (int)Math.Ceiling(g.MeasureString(serials, gridFont, tWidth - 446).Height) + 8);
+                g.DrawRectangle(Pens.Black, x, rowY, tWidth, rowH);
                 g.DrawString("1", gridFont, Brushes.Black, x + 16, rowY + 8);
                 g.DrawString(sup.ItemName, gridBold, Brushes.Black, x + 60, rowY + 8);
                 g.DrawString(sup.Quantity.ToString(), gridBold, Brushes.Black, x + 390, rowY + 8);
 
-                // An empty serial list prints "Consumable Stock" in this cell instead of leaving
-                // it blank.
-                string serials = sup.SerialNumbers.Count > 0 ? string.Join(", ", sup.SerialNumbers.ToArray()) : "Consumable Stock";
                 // This cell runs from x+440 to 6 units short of the right border (tWidth - 446)
-                // and is 26 units high. Long serial lists wrap inside it.
-                g.DrawString(serials, gridFont, Brushes.Black, new RectangleF(x + 440, rowY + 4, tWidth - 446, 26));
+                // and fills the row below its 4-unit top gap. Long serial lists wrap inside it.
+                g.DrawString(serials, gridFont, Brushes.Black, new RectangleF(x + 440, rowY + 4, tWidth - 446, rowH - 6));
 
-                // The 44 here is the 32-unit data row plus a 12-unit gap before the instructions.
-                rowY += 44;
+                // The data row is followed by a 12-unit gap before the instructions.
+                rowY += rowH + 12;
                 g.DrawString("Instructions for Receiving Branch In-Charge:", boldFont, Brushes.Black, x, rowY);
                 rowY += 18;
                 g.DrawString("1. Retain the equipment serial number cards for store inspection.", cellFont, Brushes.Black, x + 10, rowY);
@@ -116,6 +118,7 @@ namespace TALDARIO.PostalInventory.Native
                 g.DrawString(Repository.DB.Settings.SignatoryDesignation, cellFont, Brushes.Black, x + width - 240, rowY);
                 rowY += 16;
                 g.DrawString(Repository.DB.Settings.OfficeName, cellFont, Brushes.Black, x + width - 240, rowY);
+                titleFont.Dispose(); normalFont.Dispose(); boldFont.Dispose(); cellFont.Dispose(); gridFont.Dispose(); gridBold.Dispose();
             };
 
             // The preview is modal. Printing from it happens while the dialog is open, and the
@@ -214,8 +217,9 @@ namespace TALDARIO.PostalInventory.Native
 
             dlg.Controls.AddRange(new Control[] { bPrint, bClose });
             // ShowDialog blocks until the dialog closes, so the buttons and labels are created
-            // fresh each time it opens.
+            // fresh each time it opens, and the form is disposed once it closes.
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
 
         private void PrintAssetHistorySheet(ProductHistorySheet h)
@@ -323,6 +327,7 @@ namespace TALDARIO.PostalInventory.Native
                 g.DrawString(Repository.DB.Settings.SignatoryDesignation, cellFont, Brushes.Black, x + width - 240, rowY);
                 rowY += 16;
                 g.DrawString(Repository.DB.Settings.OfficeName, cellFont, Brushes.Black, x + width - 240, rowY);
+                titleFont.Dispose(); normalFont.Dispose(); boldFont.Dispose(); cellFont.Dispose(); gridFont.Dispose(); gridBold.Dispose();
             };
 
             using (PrintPreviewDialog preview = new PrintPreviewDialog())
@@ -337,43 +342,55 @@ namespace TALDARIO.PostalInventory.Native
         private void PrintStockRegister()
         {
             PrintDocument pd = new PrintDocument();
+            // Each page goes on from the next item; printing again from the preview starts over.
+            int next = 0;
+            pd.BeginPrint += (s, ev) => next = 0;
             // This document uses the printer's default paper size and margins, unlike the A4
             // settings used for the letters.
             pd.PrintPage += (object s, PrintPageEventArgs ev) => {
                 Graphics g = ev.Graphics;
+                Font titleFont = new Font("Segoe UI", 12, FontStyle.Bold);
+                Font dateFont = new Font("Segoe UI", 9);
+                Font headFont = new Font("Segoe UI", 9, FontStyle.Bold);
+                Font cellFont = new Font("Segoe UI", 8.5f);
+                Font stockFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
                 int x = ev.MarginBounds.Left;
                 int y = ev.MarginBounds.Top;
                 int width = ev.MarginBounds.Width;
 
-                g.DrawString("DIVISIONAL STOCK & INVENTORY REGISTER", new Font("Segoe UI", 12, FontStyle.Bold), Brushes.Black, x, y);
+                g.DrawString("DIVISIONAL STOCK & INVENTORY REGISTER", titleFont, Brushes.Black, x, y);
                 y += 24;
-                // The date is taken from the UTC clock, not local time, and is formatted with the
-                // current culture's short date pattern.
-                g.DrawString(Repository.DB.Settings.DivisionName + " • " + DateTime.UtcNow.ToShortDateString(), new Font("Segoe UI", 9), Brushes.Gray, x, y);
+                // The date is taken from the local clock and is formatted with the current
+                // culture's short date pattern.
+                g.DrawString(Repository.DB.Settings.DivisionName + " • " + DateTime.Now.ToShortDateString(), dateFont, Brushes.Gray, x, y);
                 y += 26;
                 g.DrawLine(Pens.Black, x, y, x + width, y);
                 y += 10;
 
                 int rowY = y;
-                g.DrawString("Item Name", new Font("Segoe UI", 9, FontStyle.Bold), Brushes.Black, x, rowY);
-                g.DrawString("Category", new Font("Segoe UI", 9, FontStyle.Bold), Brushes.Black, x + 320, rowY);
-                g.DrawString("Stock", new Font("Segoe UI", 9, FontStyle.Bold), Brushes.Black, x + 460, rowY);
-                g.DrawString("Reorder", new Font("Segoe UI", 9, FontStyle.Bold), Brushes.Black, x + 530, rowY);
+                g.DrawString("Item Name", headFont, Brushes.Black, x, rowY);
+                g.DrawString("Category", headFont, Brushes.Black, x + 320, rowY);
+                g.DrawString("Stock", headFont, Brushes.Black, x + 460, rowY);
+                g.DrawString("Reorder", headFont, Brushes.Black, x + 530, rowY);
                 rowY += 20;
 
-                foreach (ItemMaster itm in Repository.DB.Items)
+                // The items that do not fit above the bottom margin go on the next page.
+                while (next < Repository.DB.Items.Count && rowY + 18 <= ev.MarginBounds.Bottom)
                 {
+                    ItemMaster itm = Repository.DB.Items[next++];
                     // An item whose CategoryId matches no category is printed under "General".
                     Category cat = Repository.DB.Categories.Find(c => c.Id == itm.CategoryId);
                     string catName = cat != null ? cat.Name : "General";
-                    g.DrawString(itm.Name, new Font("Segoe UI", 8.5f), Brushes.Black, x, rowY);
-                    g.DrawString(catName, new Font("Segoe UI", 8.5f), Brushes.Black, x + 320, rowY);
+                    g.DrawString(itm.Name, cellFont, Brushes.Black, x, rowY);
+                    g.DrawString(catName, cellFont, Brushes.Black, x + 320, rowY);
                     // Stock is printed together with its unit, for example "12 Nos".
-                    g.DrawString(itm.Stock + " " + itm.Unit, new Font("Segoe UI", 8.5f, FontStyle.Bold), Brushes.Black, x + 460, rowY);
-                    g.DrawString(itm.ReorderLevel.ToString(), new Font("Segoe UI", 8.5f), Brushes.Black, x + 530, rowY);
+                    g.DrawString(itm.Stock + " " + itm.Unit, stockFont, Brushes.Black, x + 460, rowY);
+                    g.DrawString(itm.ReorderLevel.ToString(), cellFont, Brushes.Black, x + 530, rowY);
                     // Each item advances the row by 18 units.
                     rowY += 18;
                 }
+                ev.HasMorePages = next < Repository.DB.Items.Count;
+                titleFont.Dispose(); dateFont.Dispose(); headFont.Dispose(); cellFont.Dispose(); stockFont.Dispose();
             };
 
             using (PrintPreviewDialog preview = new PrintPreviewDialog())
@@ -427,6 +444,7 @@ namespace TALDARIO.PostalInventory.Native
                 File.WriteAllLines(sfd.FileName, lines.ToArray());
                 MessageBox.Show("CSV file exported successfully to:\n" + sfd.FileName, "Export Successful", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            sfd.Dispose();
         }
 
         private void PromptLicenseExpired()

@@ -30,7 +30,10 @@ namespace TALDARIO.PostalInventory.Native
                 Repository.SaveDatabase();
                 return true;
             });
-            if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("categories");
+            // Each dialog is disposed once it closes. Under Mono a dialog left to the finalizer can
+            // lay itself out again with its fonts already freed, which ends the program.
+            using (dlg)
+                if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("categories");
         }
 
         private void DeleteCategory(Category c)
@@ -74,7 +77,8 @@ namespace TALDARIO.PostalInventory.Native
                 Repository.SaveDatabase();
                 return true;
             });
-            if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("items");
+            using (dlg)
+                if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("items");
         }
 
         private void DeleteItem(ItemMaster item)
@@ -142,7 +146,8 @@ namespace TALDARIO.PostalInventory.Native
                 Repository.SaveDatabase();
                 return true;
             });
-            if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("purchases");
+            using (dlg)
+                if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("purchases");
         }
 
         private void OpenIssueSupplyDialog()
@@ -203,7 +208,8 @@ namespace TALDARIO.PostalInventory.Native
                 Repository.SaveDatabase();
                 return true;
             });
-            if (dlg.ShowDialog(this) != DialogResult.OK) return;
+            using (dlg)
+                if (dlg.ShowDialog(this) != DialogResult.OK) return;
             ShowTab("supply");
             PrintSupplyLetter(issued);
         }
@@ -241,7 +247,8 @@ namespace TALDARIO.PostalInventory.Native
                 Repository.SaveDatabase();
                 return true;
             });
-            if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("offices");
+            using (dlg)
+                if (dlg.ShowDialog(this) == DialogResult.OK) ShowTab("offices");
         }
 
         // Puts a labelled input on a dialog's absolute layout: the label at the left, the input

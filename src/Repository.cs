@@ -30,15 +30,13 @@ namespace TALDARIO.PostalInventory.Native
                 Directory.CreateDirectory(appData);
             }
 
-            // Check local directory of executable for a bundled database seed
+            // Check local directory of executable for a bundled database seed. It is copied into
+            // the local data folder on the first start, as the install folder may not be writable.
             string localSeedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "postal_store.json");
-            if (File.Exists(localSeedPath))
+            dbFilePath = Path.Combine(appData, "postal_store.json");
+            if (File.Exists(localSeedPath) && !File.Exists(dbFilePath))
             {
-                dbFilePath = localSeedPath;
-            }
-            else
-            {
-                dbFilePath = Path.Combine(appData, "postal_store.json");
+                File.Copy(localSeedPath, dbFilePath);
             }
 
             LoadDatabase();
@@ -71,7 +69,12 @@ namespace TALDARIO.PostalInventory.Native
                         return;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    // A data file that is there but can't be read stops the start and is left
+                    // as it is, rather than being replaced by the sample data below.
+                    throw new IOException("The data file " + dbFilePath + " could not be read and has been left as it is.\n\n" + ex.Message, ex);
+                }
             }
 
             // Initialize default database
@@ -103,7 +106,10 @@ namespace TALDARIO.PostalInventory.Native
                     PerformSyncToServer(false, null);
                 });
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("The data could not be saved to " + dbFilePath + ".\n\n" + ex.Message, "Save Failed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+            }
         }
 
         public static string GetHardwareDeviceId()
@@ -202,6 +208,9 @@ namespace TALDARIO.PostalInventory.Native
         {
             lock (syncLock)
             {
+                // A manual sync waits for a running one to end, so that it still runs and answers
+                // its caller; an automatic one is skipped.
+                while (isManual && IsSyncing) Monitor.Wait(syncLock);
                 if (IsSyncing) return;
                 IsSyncing = true;
             }
@@ -333,6 +342,7 @@ namespace TALDARIO.PostalInventory.Native
                 lock (syncLock)
                 {
                     IsSyncing = false;
+                    Monitor.PulseAll(syncLock);
                 }
             }
         }

@@ -16,11 +16,21 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Starts the program as Program.Main does, on a data file of the test's own next to the test
-// assembly (where Repository.Initialize looks first), and answers its modal windows.
+// Starts the program as Program.Main does, on a data file of the test's own in the program's
+// local data folder, which Mono takes from XDG_DATA_HOME (here a folder beside the test
+// assembly), and answers its modal windows.
 internal static class App
 {
-    public static readonly string DataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "postal_store.json");
+    public static readonly string SeedFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "postal_store.json");
+    public static readonly string DataFile = DataFolder();
+
+    private static string DataFolder()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TALDARIO", "PostalInventory");
+        Directory.CreateDirectory(folder);
+        return Path.Combine(folder, "postal_store.json");
+    }
 
     // The program's own default data, with ServerUrl at serverUrl (else a closed local port).
     public static void Seed(Action<PostalDatabase> edit = null, string serverUrl = null)
@@ -139,8 +149,9 @@ internal static class App
         };
     }
 
-    // Renders the document of a print preview and keeps its page count, then closes it.
-    public static Action<Form> CountPages(List<int> pages)
+    // Renders the document of a print preview and keeps its page count, and the lowest row of
+    // ink on its last page where lowest is given, then closes it.
+    public static Action<Form> CountPages(List<int> pages, List<int> lowest = null)
     {
         return preview =>
         {
@@ -148,7 +159,14 @@ internal static class App
             PrintDocument doc = ((PrintPreviewDialog)preview).Document;
             doc.PrintController = controller;
             doc.Print();
-            pages.Add(controller.GetPreviewPageInfo().Length);
+            PreviewPageInfo[] info = controller.GetPreviewPageInfo();
+            pages.Add(info.Length);
+            if (lowest != null)
+            {
+                var page = (System.Drawing.Bitmap)info.Last().Image;
+                lowest.Add(Enumerable.Range(0, page.Height).Reverse().First(y => Enumerable.Range(0, page.Width).Any(x =>
+                    page.GetPixel(x, y).A > 0 && page.GetPixel(x, y).GetBrightness() < 0.5f)));
+            }
             preview.Close();
         };
     }

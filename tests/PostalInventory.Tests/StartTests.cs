@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -50,5 +51,46 @@ public class StartTests
         Assert.Contains("Valley Field Station", Repository.DB.Offices);
         Assert.Equal("trial", Repository.DB.License.Status);
         Assert.True(Repository.IsWriteAllowed());
+    }
+
+    [Fact]
+    public void An_unreadable_data_file_is_left_as_it_is_and_a_seed_beside_the_program_is_only_copied()
+    {
+        App.Seed();
+        string half = File.ReadAllText(App.DataFile).Substring(0, 500);
+        File.WriteAllText(App.DataFile, half);
+        Assert.Throws<IOException>(() => Repository.Initialize());
+        Assert.Equal(half, File.ReadAllText(App.DataFile));
+
+        File.Delete(App.DataFile);
+        File.WriteAllText(App.SeedFile, "{\"Settings\":{\"ServerUrl\":\"http://localhost:" + App.FreePort() + "\"},\"Categories\":[{\"Id\":\"c1\",\"Name\":\"Seeded\"}]}");
+        try
+        {
+            Repository.Initialize();
+            Repository.DB.Categories[0].Name = "Changed";
+            Repository.SaveDatabase();
+            Assert.Contains("Seeded", File.ReadAllText(App.SeedFile));
+            Assert.Equal("Changed", App.OnDisk().Categories.Single().Name);
+        }
+        finally { File.Delete(App.SeedFile); }
+    }
+
+    [Fact]
+    public void A_save_that_cannot_write_the_data_file_says_so()
+    {
+        App.Seed();
+        var said = new List<string>();
+        App.Run(form =>
+        {
+            File.Delete(App.DataFile);
+            Directory.CreateDirectory(App.DataFile);
+            try
+            {
+                using (new Modals(App.Answer("OK", said)))
+                    Repository.SaveDatabase();
+            }
+            finally { Directory.Delete(App.DataFile); }
+        });
+        Assert.StartsWith("The data could not be saved to " + App.DataFile, said.Single());
     }
 }

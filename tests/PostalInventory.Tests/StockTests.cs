@@ -46,8 +46,10 @@ public class StockTests
     [Fact]
     public void A_supply_lowers_the_stock_moves_the_ticked_sheets_and_previews_the_letter()
     {
-        App.Seed();
+        string[] many = Enumerable.Range(0, 20).Select(i => "SN-HW-2026-" + i.ToString("D4")).ToArray();
+        App.Seed(seed => { seed.Items[2].Stock = 25; seed.HistorySheets.AddRange(many.Select(sn => new ProductHistorySheet { SerialNumber = sn, ItemId = "itm-3", Status = "IN_STOCK" })); });
         var pages = new List<int>();
+        var lowest = new List<int>();
         App.Run(form =>
         {
             App.Click(form, "Supplies & Dispatches");
@@ -59,11 +61,23 @@ public class StockTests
                 Tick(dlg, "SN-HP-2026-003", "SN-HP-2026-005");
                 Assert.Equal(2m, ((NumericUpDown)App.Field(dlg, "Quantity")).Value);
                 App.Click(dlg, "Save");
-            }, App.CountPages(pages)))
+            }, App.CountPages(pages, lowest)))
                 App.Click(form, "Issue Supply to Branch");
             Assert.Contains("INV/SUPPLY/2026/09", App.Column(form, 1));
+
+            // A serial list that wraps on several lines makes the letter's row taller.
+            using (new Modals(dlg =>
+            {
+                App.Set(dlg, "Letter / Sanction Ref", "INV/SUPPLY/2026/10");
+                App.Set(dlg, "Receiving Office", "City Center Station");
+                App.Set(dlg, "Item", "Handheld Barcode Scanner");
+                Tick(dlg, many);
+                App.Click(dlg, "Save");
+            }, App.CountPages(pages, lowest)))
+                App.Click(form, "Issue Supply to Branch");
         });
-        Assert.Equal(new[] { 1 }, pages);
+        Assert.Equal(new[] { 1, 1 }, pages);
+        Assert.True(lowest[1] > lowest[0] + 50, "the letter ends at " + string.Join(" and ", lowest));
         PostalDatabase db = App.OnDisk();
         Assert.Equal(1, db.Items.Single(i => i.Id == "itm-1").Stock);
         SupplyDispatch d = db.Supplies.Single(s => s.LetterNumber == "INV/SUPPLY/2026/09");
@@ -118,16 +132,19 @@ public class StockTests
     }
 
     [Fact]
-    public void The_stock_register_preview_renders_a_page()
+    public void The_stock_register_preview_renders_a_page_and_a_second_for_a_long_item_list()
     {
-        App.Seed();
         var pages = new List<int>();
-        App.Run(form =>
+        foreach (int extra in new[] { 0, 60 })
         {
-            App.Click(form, "Stock Ledger");
-            using (new Modals(App.CountPages(pages)))
-                App.Click(form, "Print Stock Register");
-        });
-        Assert.Equal(new[] { 1 }, pages);
+            App.Seed(db => db.Items.AddRange(Enumerable.Range(0, extra).Select(i => new ItemMaster { Id = "itm-x" + i, Name = "Form " + i, Unit = "Pads" })));
+            App.Run(form =>
+            {
+                App.Click(form, "Stock Ledger");
+                using (new Modals(App.CountPages(pages)))
+                    App.Click(form, "Print Stock Register");
+            });
+        }
+        Assert.Equal(new[] { 1, 2 }, pages);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using TALDARIO.PostalInventory.Native;
@@ -35,23 +36,26 @@ public class SyncTests
     }
 
     [Fact]
-    public void With_nothing_listening_the_status_line_and_sync_now_say_offline()
+    public void Sync_now_pressed_while_an_automatic_sync_waits_still_answers_and_the_status_line_says_offline()
     {
-        App.Seed();
-        string url = Repository.DB.Settings.ServerUrl;
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        string url = "http://localhost:" + ((IPEndPoint)silent.LocalEndpoint).Port;
+        App.Seed(serverUrl: url);
         var said = new List<string>();
         App.Run(form =>
         {
             App.Click(form, "License & Activation");
+            // The save's automatic sync waits on a portal that takes the connection and never
+            // answers, until the portal goes away.
+            Repository.SaveDatabase();
+            App.WaitFor(() => Repository.IsSyncing);
             using (new Modals(App.Answer("OK", said)))
             {
-                // A manual sync that starts while an automatic one runs is dropped without an
-                // answer, so the button is pressed again until one comes.
-                for (int i = 0; i < 5 && said.Count == 0; i++)
-                {
-                    App.Click(form, "Sync Now");
-                    App.WaitFor(() => said.Count == 1, 40, false);
-                }
+                App.Click(form, "Sync Now");
+                App.WaitFor(() => said.Count == 1, 10, false);
+                silent.Stop();
+                App.WaitFor(() => said.Count == 1);
             }
             App.WaitFor(() => StatusLine(form).Text.Contains("Server Offline"));
         });
