@@ -164,8 +164,8 @@ internal static class App
             if (lowest != null)
             {
                 var page = (System.Drawing.Bitmap)info.Last().Image;
-                lowest.Add(Enumerable.Range(0, page.Height).Reverse().First(y => Enumerable.Range(0, page.Width).Any(x =>
-                    page.GetPixel(x, y).A > 0 && page.GetPixel(x, y).GetBrightness() < 0.5f)));
+                lowest.Add(Enumerable.Range(0, page.Height).Reverse().First(y => Enumerable.Range(0, page.Width)
+                    .Select(x => page.GetPixel(x, y)).Any(p => p.A > 0 && p.GetBrightness() < 0.5f)));
             }
             preview.Close();
         };
