@@ -9,6 +9,8 @@ using System.Windows.Forms;
 
 namespace TALDARIO.PostalInventory.Native
 {
+    // The prints and their previews, the asset card, the CSV export, the licence prompt and the
+    // buttons and grids that every view makes.
     public partial class MainForm : Form
     {
         private void PrintSupplyLetter(SupplyDispatch sup)
