@@ -402,6 +402,56 @@ namespace TALDARIO.PostalInventory.Native
             }
         }
 
+        private void PrintOfficesDirectory()
+        {
+            PrintDocument pd = new PrintDocument();
+            int next = 0;
+            pd.BeginPrint += (s, ev) => next = 0;
+            pd.PrintPage += (object s, PrintPageEventArgs ev) => {
+                Graphics g = ev.Graphics;
+                int x = ev.MarginBounds.Left;
+                int y = ev.MarginBounds.Top;
+                int width = ev.MarginBounds.Width;
+                Font headFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
+                Font cellFont = new Font("Segoe UI", 7.5f);
+                // Column starts as shares of the printable width. Each cell wraps within its
+                // column on up to two lines.
+                float[] cols = { 0f, .24f, .31f, .39f, .60f, .73f, .92f, 1f };
+                Action<string[], Font> drawRow = (cells, font) =>
+                {
+                    for (int i = 0; i < cells.Length; i++)
+                    {
+                        g.DrawString(cells[i] ?? "", font, Brushes.Black, new RectangleF(x + cols[i] * width, y, (cols[i + 1] - cols[i]) * width - 4, 28));
+                    }
+                    y += 28;
+                };
+
+                g.DrawString("BRANCH OFFICES & ATTACHED UNITS DIRECTORY", new Font("Segoe UI", 12, FontStyle.Bold), Brushes.Black, x, y);
+                y += 24;
+                g.DrawString(Repository.DB.Settings.OfficeName + " • " + Repository.DB.Settings.DivisionName, new Font("Segoe UI", 9), Brushes.Gray, x, y);
+                y += 26;
+                g.DrawLine(Pens.Black, x, y, x + width, y);
+                y += 10;
+                drawRow(new[] { "Office Name", "Type", "PIN", "In-Charge", "Mobile", "Email", "Status" }, headFont);
+
+                while (next < Repository.DB.AttachedOffices.Count && y + 28 <= ev.MarginBounds.Bottom)
+                {
+                    AttachedOffice off = Repository.DB.AttachedOffices[next++];
+                    string inCharge = off.OfficerInCharge + (string.IsNullOrEmpty(off.Designation) ? "" : " (" + off.Designation + ")");
+                    drawRow(new[] { off.Name, off.Type, off.Pincode, inCharge, off.ContactPhone, off.ContactEmail, off.Active ? "Active" : "Closed" }, cellFont);
+                }
+                ev.HasMorePages = next < Repository.DB.AttachedOffices.Count;
+            };
+
+            using (PrintPreviewDialog preview = new PrintPreviewDialog())
+            {
+                preview.Document = pd;
+                preview.Width = 900;
+                preview.Height = 700;
+                preview.ShowDialog(this);
+            }
+        }
+
         private void ExportGridToCSV(DataGridView grid, string filename)
         {
             // A null grid or a grid with no rows stops here, before the save dialog is shown.

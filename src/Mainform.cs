@@ -450,6 +450,79 @@ namespace TALDARIO.PostalInventory.Native
             pnlContent.Controls.Add(masterStack);
         }
 
+        private void RenderHistoryView()
+        {
+            Button btnView = CreatePrimaryButton("🔍 View Asset Card", () => ViewSelectedAssetCard());
+            Panel header = CreateViewHeader("🗂️ Asset History Sheets", "Form MS-14 lifecycle record of every serial-numbered asset, from GeM inward to its current office.", btnView);
+
+            gridHistory = CreateStyledGrid();
+            gridHistory.Columns.Add("Serial", "Serial No");
+            gridHistory.Columns.Add("Item", "Item");
+            gridHistory.Columns.Add("MakeModel", "Make / Model");
+            gridHistory.Columns.Add("Purchase", "Purchase Date");
+            gridHistory.Columns.Add("Supply", "Supply Date");
+            gridHistory.Columns.Add("Office", "Current Office");
+            gridHistory.Columns.Add("Status", "Status");
+
+            gridHistory.Columns["Serial"].FillWeight = 14;
+            gridHistory.Columns["Item"].FillWeight = 22;
+            gridHistory.Columns["MakeModel"].FillWeight = 18;
+            gridHistory.Columns["Purchase"].FillWeight = 10;
+            gridHistory.Columns["Supply"].FillWeight = 10;
+            gridHistory.Columns["Office"].FillWeight = 16;
+            gridHistory.Columns["Status"].FillWeight = 10;
+
+            foreach (ProductHistorySheet h in Repository.DB.HistorySheets)
+            {
+                int idx = gridHistory.Rows.Add(h.SerialNumber, h.ItemName, h.Make + " " + h.Model, h.PurchaseDate, h.SupplyDate ?? "", h.SuppliedOffice, h.Status);
+                gridHistory.Rows[idx].Tag = h;
+            }
+
+            gridHistory.CellDoubleClick += (s, e) =>
+            {
+                if (e.RowIndex >= 0) ShowAssetHistorySheet(gridHistory.Rows[e.RowIndex].Tag as ProductHistorySheet);
+            };
+
+            SetupView(header, CreateGridCard(gridHistory));
+        }
+
+        private void RenderLicensingView()
+        {
+            Button btnSync = CreateSecondaryButton("🔄 Sync Now", () => Repository.TriggerManualSync((ok, message) => RunOnUiThread(() =>
+                MessageBox.Show(this, message, "Web Admin Portal Sync", MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Warning))));
+            Panel header = CreateViewHeader("🔑 License & Activation", "Device binding, trial period and commercial license key of this installation.", btnSync);
+
+            LicenseInfo lic = Repository.DB.License;
+            Panel card = new Panel { Dock = DockStyle.Fill, BackColor = Color.White, BorderStyle = BorderStyle.FixedSingle };
+            string[,] rows = {
+                { "Hardware Device ID", Repository.GetHardwareDeviceId() },
+                { "License Status", lic.Status },
+                { "Plan", lic.Plan },
+                { "Trial Started (UTC)", lic.TrialStartedAt },
+                { "Valid Until", lic.ExpiresAt },
+                { "Activated At", lic.ActivatedAt }
+            };
+            for (int i = 0; i < rows.GetLength(0); i++)
+            {
+                card.Controls.Add(new Label { Text = rows[i, 0], Location = new Point(24, 24 + i * 32), AutoSize = true, Font = new Font("Segoe UI", 9.5f), ForeColor = Color.FromArgb(100, 116, 139) });
+                card.Controls.Add(new Label { Text = rows[i, 1] ?? "—", Location = new Point(220, 24 + i * 32), AutoSize = true, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), UseMnemonic = false });
+            }
+
+            Label lblKey = new Label { Text = "License Key", Location = new Point(24, 240), AutoSize = true, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
+            TextBox txtKey = new TextBox { Location = new Point(220, 237), Size = new Size(340, 26), Font = new Font("Segoe UI", 10f) };
+            Button btnActivate = CreatePrimaryButton("✅ Activate", () =>
+            {
+                string msg;
+                bool ok = Repository.ValidateAndRedeemKey(txtKey.Text, out msg);
+                MessageBox.Show(msg, "License Activation", MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+                ShowTab("licensing");
+            });
+            btnActivate.Location = new Point(575, 232);
+            card.Controls.AddRange(new Control[] { lblKey, txtKey, btnActivate });
+
+            SetupView(header, card);
+        }
+
         #endregion
     }
 } // End of namespace
