@@ -85,12 +85,12 @@ namespace TALDARIO.PostalInventory.Native
             };
 
             // Context Menu Strip
-            var ctxMenu2 = new ContextMenuStrip();
+            var ctxMenu = new ContextMenuStrip();
             // The context menu acts on the current selection through GetSelectedCategory and does
             // nothing when none is selected.
-            ctxMenu2.Items.Add("✏️ Edit Category", null, (s, e) => { var sel = GetSelectedCategory(); if (sel != null) OpenCategoryDialog(sel); });
-            ctxMenu2.Items.Add("🗑️ Delete Category", null, (s, e) => { var sel = GetSelectedCategory(); if (sel != null) DeleteCategory(sel); });
-            gridCategories.ContextMenuStrip = ctxMenu2;
+            ctxMenu.Items.Add("✏️ Edit Category", null, (s, e) => { var sel = GetSelectedCategory(); if (sel != null) OpenCategoryDialog(sel); });
+            ctxMenu.Items.Add("🗑️ Delete Category", null, (s, e) => { var sel = GetSelectedCategory(); if (sel != null) DeleteCategory(sel); });
+            gridCategories.ContextMenuStrip = ctxMenu;
 
             Panel gridCard = CreateGridCard(gridCategories);
             SetupView(header, gridCard);
@@ -303,7 +303,7 @@ namespace TALDARIO.PostalInventory.Native
             // neither pair falls into neither card, so the Branch and Field cards need not add up
             // to the total.
             int totalBranches = Repository.DB.AttachedOffices.FindAll(o => o.Type == "SO" || o.Type == "Branch").Count;
-            int totalBO = Repository.DB.AttachedOffices.FindAll(o => o.Type == "BO" || o.Type == "Field").Count;
+            int totalFieldStations = Repository.DB.AttachedOffices.FindAll(o => o.Type == "BO" || o.Type == "Field").Count;
             // Active is counted across all types, independent of the branch and field split.
             int totalActive = Repository.DB.AttachedOffices.FindAll(o => o.Active).Count;
 
@@ -314,7 +314,7 @@ namespace TALDARIO.PostalInventory.Native
             kpis.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25f));
             kpis.Controls.Add(CreateKpiCard("TOTAL ATTACHED OFFICES", totalOffices.ToString(), "Under " + Repository.DB.Settings.OfficeName, Color.FromArgb(215, 25, 32)), 0, 0);
             kpis.Controls.Add(CreateKpiCard("BRANCH OFFICES", totalBranches.ToString(), "Operational Branch Units", Color.FromArgb(59, 130, 246)), 1, 0);
-            kpis.Controls.Add(CreateKpiCard("FIELD STATIONS", totalBO.ToString(), "Attached Field Units", Color.FromArgb(16, 185, 129)), 2, 0);
+            kpis.Controls.Add(CreateKpiCard("FIELD STATIONS", totalFieldStations.ToString(), "Attached Field Units", Color.FromArgb(16, 185, 129)), 2, 0);
             kpis.Controls.Add(CreateKpiCard("ACTIVE UNITS", totalActive.ToString(), "In Active Service", Color.FromArgb(139, 92, 246)), 3, 0);
             statsPanel.Controls.Add(kpis);
 
